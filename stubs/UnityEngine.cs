@@ -154,7 +154,6 @@ namespace UnityEngine
     public struct GradientColorKey
     {
         public Color color;
-        public float time;
     }
 
     public class Gradient
