@@ -103,7 +103,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public static int RoundToInt(float f) => (int)Math.Round(f);
-        public static float Clamp01(float f) => f < 0f ? 0f : f > 1f ? 1f : f;
+        public static float Clamp01(float f) => Math.Clamp(f, 0f, 1f);
     }
 
     public class Shader : Object { }
